@@ -1,0 +1,15 @@
+/*
+ * Declares an internal, module-only attribute that carries a single ref-safety rules version
+ * number.
+ */
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+    internal sealed partial class RefSafetyRulesAttribute : Attribute
+    {
+        public RefSafetyRulesAttribute(int version)
+        {
+            Version = version;
+        }
+    }
+}

@@ -8,7 +8,6 @@ namespace LudeonTK
         Action,
     }
 
-    /// <summary>Marks a static method that the debug menu lists under its category and label.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class DebugActionAttribute : Attribute
     {

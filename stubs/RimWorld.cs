@@ -25,7 +25,6 @@ namespace RimWorld
 
     public static class StatExtension
     {
-        /// <summary>The stat's worker, else the thing's own base value, else the stat's default.</summary>
         public static float GetStatValue(this Thing thing, StatDef stat, bool applyPostProcess = true)
         {
             if (stat.worker != null)

@@ -31,8 +31,6 @@ namespace UnityEngine
         }
 
         public bool Contains(float px, float py) => px >= x && px < x + width && py >= y && py < y + height;
-
-        public override string ToString() => $"(x:{x}, y:{y}, width:{width}, height:{height})";
     }
 
     public static class Mathf

@@ -26,7 +26,6 @@ namespace Verse
             Content = content;
         }
 
-        /// <summary>Creates the settings once, loading their saved values, and keeps them.</summary>
         public T GetSettings<T>() where T : ModSettings, new()
         {
             if (modSettings == null)
@@ -186,7 +185,6 @@ namespace Verse
         public string defName;
     }
 
-    /// <summary>The loaded defs of one type, looked up by defName.</summary>
     public static class DefDatabase<T> where T : Def
     {
         private static readonly Dictionary<string, T> defs = new Dictionary<string, T>();
@@ -247,7 +245,6 @@ namespace Verse
 
         public string LabelShortCap => Name;
 
-        /// <summary>A prisoner is held and so hostile to no one; otherwise its faction's hostility.</summary>
         public bool HostileTo(Faction faction) => !IsPrisoner && Faction != null && Faction.HostileTo(faction);
     }
 

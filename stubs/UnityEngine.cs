@@ -35,6 +35,8 @@ namespace UnityEngine
 
     public static class Mathf
     {
+        public static float Max(float a, float b) => Math.Max(a, b);
+
         public static float Clamp01(float value) => Math.Max(0f, Math.Min(1f, value));
 
         public static float Lerp(float a, float b, float t) => LerpUnclamped(a, b, Clamp01(t));

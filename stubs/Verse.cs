@@ -46,7 +46,6 @@ namespace Verse
 
     public abstract class ModSettings
     {
-        /// <summary>The folder that settings files are written to and read from.</summary>
         public static string ConfigFolder = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameStandIn", "Config");
 
@@ -129,7 +128,6 @@ namespace Verse
 
     public static class Widgets
     {
-        /// <summary>The rows drawn, in order, since the list was last cleared.</summary>
         public static readonly List<(Rect rect, string text)> Drawn = new List<(Rect, string)>();
 
         private static (float x, float y, float toX)? press;

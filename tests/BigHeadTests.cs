@@ -137,5 +137,7 @@ public class BigHeadTests
         Load();
         BigHeadMod.Settings.effectStrength = 2f;
         Assert.Equal(0.6f, ResolveHeadSizeMultiplier(Raider(1050f)), 4);
+        BigHeadMod.Settings.effectStrength = 3f;
+        Assert.Equal(0.1f, ResolveHeadSizeMultiplier(Raider(350f)), 4);
     }
 }

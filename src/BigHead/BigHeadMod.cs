@@ -157,8 +157,8 @@ namespace BigHead
             float qualityScale = Mathf.LerpUnclamped(ScaleAt0Percent, ScaleAt100Percent, t);
             float strength = BigHeadMod.Settings?.effectStrength ?? 1f;
             // Strength scales the deviation from 1: with 60% quality (0.8) and strength 2, the
-            // result is 1 + (−0.2 × 2) = 0.6.
-            return 1f + ((qualityScale - 1f) * strength);
+            // result is 1 + (−0.2 × 2) = 0.6. It stays at least 0.1, so the head never vanishes.
+            return Mathf.Max(0.1f, 1f + ((qualityScale - 1f) * strength));
         }
 
         internal static float ResolveCharacterQualityPercent(Pawn pawn)
